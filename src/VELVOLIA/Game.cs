@@ -176,7 +176,7 @@ namespace VELVOLIA {
 			window.GameWindowInitialize(gwindowheight,gwindowwidth);
 
 			BeginRun();
-			for(int t=0;t<1000;t++)
+			for(int t=0;t<1000 && !close_requested;t++)
 			Tick();
 			EndRun();
 			Window.Terminate();

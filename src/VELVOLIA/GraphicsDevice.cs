@@ -172,8 +172,9 @@ namespace VELVOLIA {
 			// released afterwards.
 			glGenBuffers (1, out gl_buffer);
 			glBindBuffer (GL_ARRAY_BUFFER, gl_buffer);
-			// Byte size is count times the 16-byte stride, e.g. 3 vertices make 48 bytes.
-			glBufferData (GL_ARRAY_BUFFER, count * 16, ipointer, GL_STATIC_DRAW);
+			// Copies elements 0 to vertexOffset+count-1 at the 16-byte stride, e.g. 3 vertices from
+			// offset 0 make 48 bytes.
+			glBufferData (GL_ARRAY_BUFFER, (vertexOffset + count) * 16, ipointer, GL_STATIC_DRAW);
 			handle.Free ();
 
 
@@ -191,6 +192,7 @@ namespace VELVOLIA {
 				"}\n";
 
 			string fragmentShaderstring =
+				"precision mediump float;\n" +
 				"varying vec4 f_color;" +
 
 				"void main()\n" +
@@ -297,8 +299,7 @@ namespace VELVOLIA {
 			glEnableVertexAttribArray ((uint)attribute_v_color);
 
 
-			// vertexOffset is applied only here as the first vertex; the upload always starts at
-			// array element 0.
+			// The upload starts at array element 0, so vertexOffset is the first vertex drawn.
 			glDrawArrays (type, vertexOffset, count);
 
 

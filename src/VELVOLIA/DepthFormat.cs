@@ -1,0 +1,6 @@
+namespace VELVOLIA
+{
+	public enum DepthFormat {
+		Depth24Stencil8
+	}
+}

@@ -1,0 +1,9 @@
+namespace VELVOLIA
+{
+	public enum PrimitiveType {
+		TriangleList,
+		TriangleStrip,
+		LineList,
+		LineStrip
+	}
+}

@@ -1,0 +1,6 @@
+namespace VELVOLIA
+{
+	public enum SurfaceFormat {
+		Color
+	}
+}

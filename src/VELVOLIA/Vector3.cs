@@ -1,0 +1,14 @@
+namespace VELVOLIA
+{
+	public struct Vector3 {
+		public float X;
+		public float Y;
+		public float Z;
+		public Vector3 (float x, float y, float z)
+		{
+			X = x;
+			Y = y;
+			Z = z;
+		}
+	}
+}
