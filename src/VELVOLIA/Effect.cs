@@ -135,8 +135,8 @@ namespace VELVOLIA
         const uint GL_TEXTURE0 = 0x84c0;
         /// <summary>
         /// Shader names are file stems: "basic" reads "./basic.txt" relative to the working
-        /// directory. Compile and link failures are only logged, and construction carries on with
-        /// the failed objects.
+        /// directory. A compile or link failure is logged, and throws once the failed objects are
+        /// deleted.
         /// </summary>
         public Effect(GraphicsDevice dev, string VertexShader, string PixelShader)
         {
@@ -174,6 +174,7 @@ namespace VELVOLIA
                 System.Console.WriteLine();
                 System.Console.WriteLine("aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa");
                 glDeleteShader(vs);
+                throw new InvalidOperationException("Failed to create a vertex shader.");
             }
             /* Fragment shader */
             nint fs = glCreateShader(GL_FRAGMENT_SHADER);
@@ -187,6 +188,7 @@ namespace VELVOLIA
                 System.Console.WriteLine("Failed to create a fragment shader.\n");
                 glDeleteShader(vs);
                 glDeleteShader(fs);
+                throw new InvalidOperationException("Failed to create a fragment shader.");
             }
             /* Create program */
             nint prog = glCreateProgram();
@@ -209,6 +211,7 @@ namespace VELVOLIA
                 glDeleteProgram(prog);
                 glDeleteShader(vs);
                 glDeleteShader(fs);
+                throw new InvalidOperationException("Failed to link program.");
             }
             /* Delete both shader objects as we no longer need them */
             glDeleteShader(vs);
@@ -218,10 +221,10 @@ namespace VELVOLIA
             // away.
             attribute_v_position = glGetAttribLocation(programObject, "v_position");
             attribute_v_normal = glGetAttribLocation(programObject, "v_normal");
-            // The texture coordinate and colour attributes are fixed at location 0 rather than
-            // queried; texCoord0 is looked up separately.
+            // The texture coordinate attribute is fixed at location 0 rather than queried;
+            // texCoord0 is looked up separately.
             attribute_v_texcoord = 0;
-            attribute_v_color = 0;
+            attribute_v_color = glGetAttribLocation(programObject, "v_color");
             texcoordLoc = glGetAttribLocation(programObject, "texCoord0");
             System.Console.WriteLine("attribute_v_color is " + attribute_v_color);
             System.Console.WriteLine("attribute_v_position is " + attribute_v_position);

@@ -89,6 +89,8 @@ namespace VELVOLIA {
 		private static extern void glBindBuffer (uint target, IntPtr buffer);
 		[DllImport("libGLESv2")]
 		private static extern void glBufferData (uint target, int size, IntPtr data, uint usage);
+		[DllImport("libGLESv2")]
+		private static extern void glDeleteBuffers (int n, ref IntPtr buffers);
 
 
 		int NULL = 0;
@@ -168,8 +170,8 @@ namespace VELVOLIA {
 			var handle = System.Runtime.InteropServices.GCHandle.Alloc(vertices, System.Runtime.InteropServices.GCHandleType.Pinned);
 			var ipointer = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(vertices, 0);
 
-			// Each call creates a new buffer, program and shader pair, and none of them are
-			// released afterwards.
+			// Each call creates a new buffer, program and shader pair, and releases them once it
+			// has drawn.
 			glGenBuffers (1, out gl_buffer);
 			glBindBuffer (GL_ARRAY_BUFFER, gl_buffer);
 			// Copies elements 0 to vertexOffset+count-1 at the 16-byte stride, e.g. 3 vertices from
@@ -224,6 +226,7 @@ namespace VELVOLIA {
 				System.Console.WriteLine ();
 				System.Console.WriteLine ("aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa");
 				glDeleteShader (vertexShader); 
+				throw new InvalidOperationException ("Failed to create a vertex shader.");
 			}
 
 			IntPtr fragmentShader = glCreateShader(GL_FRAGMENT_SHADER);
@@ -236,6 +239,7 @@ namespace VELVOLIA {
 			{ Console.WriteLine ("Failed to create a fragment shader.\n");
 				glDeleteShader (vertexShader);
 				glDeleteShader (fragmentShader);
+				throw new InvalidOperationException ("Failed to create a fragment shader.");
 			}
 
 			IntPtr shaderProgram = glCreateProgram();
@@ -258,6 +262,7 @@ namespace VELVOLIA {
 				glDeleteProgram(shaderProgram);
 				glDeleteShader(vertexShader);
 				glDeleteShader(fragmentShader);
+				throw new InvalidOperationException("Failed to link program.");
 			}
 
 
@@ -301,6 +306,9 @@ namespace VELVOLIA {
 
 			// The upload starts at array element 0, so vertexOffset is the first vertex drawn.
 			glDrawArrays (type, vertexOffset, count);
+			// GL frees the program once the next draw's program replaces it.
+			glDeleteBuffers (1, ref gl_buffer);
+			glDeleteProgram (programObject);
 
 
 

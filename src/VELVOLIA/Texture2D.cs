@@ -52,7 +52,7 @@ namespace VELVOLIA {
             glActiveTexture(GL_TEXTURE0);
             glGenTextures(1, tex);       //set up texture data storage area
             glBindTexture(GL_TEXTURE_2D, tex[0]);
-            LoadTexture();
+            if (!LoadTexture()) throw new InvalidDataException("Cannot load " + path + " as a 24-bit BMP file");
         }
 
         /**** Load texture into program, directly from the bmp data file ****/
@@ -123,6 +123,7 @@ namespace VELVOLIA {
             bmp.imagesize = getint32(imageinfo, 16);
             Console.WriteLine("Image size is " + bmp.imagesize + " bytes");
 
+            bfile.BaseStream.Seek(offset, SeekOrigin.Begin);
             // 24-bit rows are padded to 4 bytes, matching the default GL unpack alignment
             long remaining = bfile.BaseStream.Length - bfile.BaseStream.Position;
             // Rounds 3 bytes per pixel up to a multiple of 4: width 5 gives 15, which becomes 16.

@@ -23,6 +23,14 @@ namespace VELVOLIA.Tests
 		private static extern void glFramebufferTexture2D (uint target, uint attachment, uint textarget, uint texture, int level);
 		[DllImport("libGLESv2")]
 		private static extern uint glCheckFramebufferStatus (uint target);
+		[DllImport("libGLESv2")]
+		private static extern void glGetIntegerv (uint pname, out uint data);
+		[DllImport("libGLESv2")]
+		private static extern void glUseProgram (uint program);
+		[DllImport("libGLESv2")]
+		private static extern byte glIsProgram (uint program);
+		[DllImport("libGLESv2")]
+		private static extern byte glIsBuffer (uint buffer);
 
 		const uint GL_FRAMEBUFFER=0x8D40;
 		const uint GL_COLOR_ATTACHMENT0=0x8CE0;
@@ -30,10 +38,14 @@ namespace VELVOLIA.Tests
 		const uint GL_TEXTURE_2D=0x0DE1;
 		const uint GL_RGBA=0x1908;
 		const uint GL_UNSIGNED_BYTE=0x1401;
+		const uint GL_CURRENT_PROGRAM=0x8B8D;
+		const uint GL_ARRAY_BUFFER_BINDING=0x8894;
 
 		public int updates, draws, updatesbeforedraw;
 		public byte[] trianglecentre, corner;
-		public byte[] bmpdata = new byte[24], bmptexture, notbmptexture;
+		public byte[] bmpdata = new byte[24], bmptexture;
+		public Exception notbmperror;
+		public byte programleft, bufferleft;
 		public byte[] offsetdrawn, offsetskipped, strip, linelist, linestrip;
 
 		public WindowGame(){ Run(); }
@@ -64,7 +76,7 @@ namespace VELVOLIA.Tests
 			File.WriteAllBytes(path, bmp);
 			bmptexture = ReadTexture(new Texture2D(GraphicsDevice, path), 3, 2);
 			File.WriteAllText(path, "not a bitmap");
-			notbmptexture = ReadTexture(new Texture2D(GraphicsDevice, path), 3, 2);
+			notbmperror = Record.Exception(() => new Texture2D(GraphicsDevice, path));
 			File.Delete(path);
 
 			// Red over the lower-left quarter (0 to 2), blue over the upper-right quarter (3 to 5).
@@ -88,6 +100,13 @@ namespace VELVOLIA.Tests
 			GraphicsDevice.Clear(Color.PaleGreen);
 			GraphicsDevice.DrawUserPrimitives(PrimitiveType.LineStrip, square, 0, 3);
 			linestrip = Read(400, 599, 1, 3);
+			// The last draw's program and buffer, once its program is no longer in use.
+			uint program, buffer;
+			glGetIntegerv(GL_CURRENT_PROGRAM, out program);
+			glGetIntegerv(GL_ARRAY_BUFFER_BINDING, out buffer);
+			glUseProgram(0);
+			programleft = glIsProgram(program);
+			bufferleft = glIsBuffer(buffer);
 		}
 
 		static VertexPositionColor[] Vertices(Color color, params float[] xy)
@@ -155,7 +174,7 @@ namespace VELVOLIA.Tests
 				for(int x = 0; x < 3; x++)
 					for(int c = 0; c < 3; c++)
 						Assert.Equal(game.bmpdata[y * 12 + x * 3 + c], game.bmptexture[(y * 3 + x) * 4 + c]);
-			Assert.Null(game.notbmptexture);
+			Assert.IsType<InvalidDataException>(game.notbmperror);
 		}
 
 		[Fact]
@@ -166,6 +185,13 @@ namespace VELVOLIA.Tests
 			Assert.Equal(blue, game.strip);
 			Assert.Contains(blue[2], new byte[] { game.linelist[2], game.linelist[6], game.linelist[10] });
 			Assert.Contains(blue[2], new byte[] { game.linestrip[2], game.linestrip[6], game.linestrip[10] });
+		}
+
+		[Fact]
+		public void DrawUserPrimitivesReleasesItsBufferAndProgram()
+		{
+			Assert.Equal(0, game.programleft);
+			Assert.Equal(0, game.bufferleft);
 		}
 	}
 }
