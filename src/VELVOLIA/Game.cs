@@ -7,7 +7,7 @@ namespace VELVOLIA {
 		[DllImport("libbcm_host")]
 		private static extern void bcm_host_init();
 
-		GameWindow window = new GameWindow();
+		GameWindow window;
 		private bool close_requested = false;
 
 		/// <summary>

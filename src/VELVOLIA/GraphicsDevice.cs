@@ -114,10 +114,10 @@ namespace VELVOLIA {
 		{
 			System.Console.WriteLine("Clearing Color");
 			// Scales each byte channel to the 0..1 range GL expects, e.g. 196 becomes about 0.769.
-			float red = color.R * 1.0f / 255f;
-			float green = color.G *1.0f / 255f;
-			float blue = color.B * 1.0f / 255f;
-			float alpha = color.A * 1.0f / 255f;
+			float red = color.R / 255f;
+			float green = color.G / 255f;
+			float blue = color.B / 255f;
+			float alpha = color.A / 255f;
 
 			glClearColor(red, green, blue, alpha );
 			glClear (GL_COLOR_BUFFER_BIT);
@@ -272,16 +272,11 @@ namespace VELVOLIA {
 
 
 
-			string color_name = "v_color";
-
-
-			attribute_v_color = glGetAttribLocation (shaderProgram, color_name);
+			attribute_v_color = glGetAttribLocation (shaderProgram, "v_color");
 
 			programObject = shaderProgram;
 
-			int vertLocation = glGetAttribLocation (programObject, "vertPosition");
-
-			vertLoc = (uint)vertLocation;
+			vertLoc = (uint)glGetAttribLocation (programObject, "vertPosition");
 
 
 

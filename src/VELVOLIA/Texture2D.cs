@@ -83,8 +83,7 @@ namespace VELVOLIA {
             bmp.width = bmp.height = bmp.bitsperpixel = bmp.rowsize = bmp.imagesize = 0;
             bmp.imagedata = null;
 
-            string filepath = path;
-            BinaryReader bfile = new BinaryReader(new FileStream(filepath, FileMode.Open));
+            BinaryReader bfile = new BinaryReader(new FileStream(path, FileMode.Open));
             byte[] data = new byte[14];
             bfile.Read(data, 0, 14);
             Console.WriteLine("First two bytes as characters: " + Convert.ToChar(data[0]) + Convert.ToChar(data[1]));
