@@ -61,7 +61,6 @@ namespace VELVOLIA
             }
         }
         nint programObject;
-        int NULL = 0;
         int attribute_v_position;
         int attribute_v_normal;
         int attribute_v_texcoord;

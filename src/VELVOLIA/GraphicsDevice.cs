@@ -93,7 +93,6 @@ namespace VELVOLIA {
 		private static extern void glDeleteBuffers (int n, ref IntPtr buffers);
 
 
-		int NULL = 0;
 
 		/// <summary>
 		/// Only reads its settings; width and height become 0 when not windowed.
