@@ -162,12 +162,12 @@ namespace VELVOLIA
                 glGetShaderiv(vs, GL_INFO_LOG_LENGTH, out size);
                 // The log buffer is fixed at 1000 bytes whatever GL_INFO_LOG_LENGTH reported; size
                 // is overwritten by the actual length written.
-                byte[] p = new byte[1000];
-                glGetShaderInfoLog(vs, 1000, out size, p);
+                byte[] infolog = new byte[1000];
+                glGetShaderInfoLog(vs, 1000, out size, infolog);
                 for (int i = 0; i < size; i++)
                 {
                     // Each byte is printed on its own line as a single character.
-                    char ch = System.Convert.ToChar(p[i]);
+                    char ch = System.Convert.ToChar(infolog[i]);
                     System.Console.WriteLine(ch);
                 }
                 System.Console.WriteLine();
